@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class ForegrounderPlugin : MonoBehaviour {
+	private bool first = true;
+}

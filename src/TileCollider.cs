@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TileCollider : MonoBehaviour {
+	/// <summary>
+	/// Position used with owner.
+	/// </summary>
+	public Coord loc;
+	public TileChunk owner;
+}
