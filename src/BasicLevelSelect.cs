@@ -292,7 +292,7 @@ public class BasicLevelSelect : MonoBehaviour {
 		return true;
 	}
 	
-	public static string Lookup(string name, bool keyboard) {
+	public static string Lookup(string name, bool keyboard = false) {
 		if (glyphs == null) {
 			glyphs = new Dictionary<string, string> {
 				{"rightbumper","£"},

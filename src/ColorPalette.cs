@@ -204,14 +204,14 @@ public class ColorPalette : MonoBehaviour {
 		}
 	}
 
-	public static Color Sample(int offset, int index) {
+	public static Color Sample(int offset, int index = 0) {
 		// A negative offset counts back from the end of the row, so -1 is entry 63.
 		if (offset < 0)
 			offset = COLS + offset;
 		return Pixels[offset + COLS*index];
 	}
 
-	public static void Set(Color color, int i, int index) {
+	public static void Set(Color color, int i, int index = 0) {
 		Pixels[i + COLS*index] = color;
 	}
 
@@ -227,7 +227,7 @@ public class ColorPalette : MonoBehaviour {
 		}
 	}
 
-	public static void Shift(float rotation, int index) {
+	public static void Shift(float rotation, int index = 0) {
 		if (!Effects) return;
 
 		for (int i = 0; i < COLS; i++) {
@@ -262,7 +262,7 @@ public class ColorPalette : MonoBehaviour {
 		}
 	}
 
-	public static void Multiply(Color color, int index) {
+	public static void Multiply(Color color, int index = 0) {
 		if (!Effects) return;
 
 		for (int i = 0; i < COLS; i++) {
@@ -301,7 +301,7 @@ public class ColorPalette : MonoBehaviour {
 		}
 	}
 
-	public static void Add(Color color, int index) {
+	public static void Add(Color color, int index = 0) {
 		if (!Effects) return;
 		for (int i = 0; i < COLS; i++) {
 			// Alpha is put back after the add so a tint never changes transparency.
@@ -335,7 +335,7 @@ public class ColorPalette : MonoBehaviour {
 			Pixels[i+COLS*index] = dst.ToColor();
 		}
 	}
-	public static void Desaturate(float t, int index) {
+	public static void Desaturate(float t, int index = 0) {
 		if (!Effects) return;
 		for (int i = 0; i < COLS; i++) {
 			Color before = Pixels[i+COLS*index];
@@ -346,7 +346,7 @@ public class ColorPalette : MonoBehaviour {
 		}
 	}
 
-	public static void Curve(float intensity, float t, int index) {
+	public static void Curve(float intensity, float t, int index = 0) {
 		if (!Effects) return;
 		for (int i = 0; i < COLS; i++) {
 			Color colori = Pixels[i+COLS*index];

@@ -6,7 +6,7 @@ public enum GameMode
     /// <summary>
     /// Game mode selection.
     /// </summary>
-    Basic,
+    Normal,
     Trial,
     Nightmare
 }

@@ -44,7 +44,7 @@ public class Minigun : Player
         else
             airframes = 0;
         animator.SetBool("airborne", airframes > 1);
-        if (talky.State == TalkingScript.TextState.None)
+        if (talky.State == Talky.TalkyState.None)
         {
             // A changed weapon fires at once, ignoring the remaining cooldown.
             if (lastBullet <= 0 || changed)

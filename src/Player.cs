@@ -612,7 +612,7 @@ public abstract class Player : Rollider {
 		// units off-centre gives (11 - 9.5) / 3 = 0.5; it drives the flicker and electricity.
 		corporeal = (locked ? Mathf.Clamp01((screenHeight / 2 - offColX) / 3) : 1);
 		
-		if (onScreen && talky.State == Talky.TalkyState.Talking && !Notifying) {
+		if (onScreen && talky.State == Talky.TalkyState.None && !Notifying) {
 			warp.Emit(WarpCount);
 			EnergyBlobRate = 1;
 			if (onScreenShiftedUp) {
@@ -636,10 +636,10 @@ public abstract class Player : Rollider {
 			}
 		}
 		
-		if (Mathf.Sign(oldpos.y) > Mathf.Sign(next.y) && talky.State == Talky.TalkyState.Talking) {
+		if (Mathf.Sign(oldpos.y) > Mathf.Sign(next.y) && talky.State == Talky.TalkyState.None) {
 			WaterIn.volume = Mathf.Max(.5f, Mathf.Abs(vel.y/maxVel));
 			WaterIn.Play();
-		} else if (Mathf.Sign(oldpos.y) < Mathf.Sign(next.y) && talky.State == Talky.TalkyState.Talking) {
+		} else if (Mathf.Sign(oldpos.y) < Mathf.Sign(next.y) && talky.State == Talky.TalkyState.None) {
 			WaterOut.volume = Mathf.Max(.5f, Mathf.Abs(vel.y/maxVel));
 			WaterOut.Play();
 		}
@@ -1004,7 +1004,7 @@ public abstract class Player : Rollider {
 			
 			float f = Mathf.Clamp01(Mathf.Abs(transform.position.y - camera.transform.position.y) / 10.0f);
 			
-			phmod = Mathf.SmoothDamp(phmod, talky.State == Talky.TalkyState.Talking && !Notifying ? 1 : 0, ref phvel, .5f);
+			phmod = Mathf.SmoothDamp(phmod, talky.State == Talky.TalkyState.None && !Notifying ? 1 : 0, ref phvel, .5f);
 
 			portalhum.volume = Mathf.Pow((float)f, 3.5f) * phmod;
 		}
@@ -1067,7 +1067,7 @@ public abstract class Player : Rollider {
 
 		// A pause request waits until dialogue is in the playing state and no notification is
 		// showing, so focus loss during a transition takes effect afterwards.
-		if (pauseRequest && talky.State == Talky.TalkyState.Talking && !Notifying) {
+		if (pauseRequest && talky.State == Talky.TalkyState.None && !Notifying) {
 			Paused = true;
 			pauseRequest = false;
             mixer.GetFloat("Cutoff", out oldcut);
@@ -1089,7 +1089,7 @@ public abstract class Player : Rollider {
 
 		if (!pause) {
 
-			if (Runput.RESTART && !camera.endTriggered && talky.State == Talky.TalkyState.Talking && !Notifying) Restart ();
+			if (Runput.RESTART && !camera.endTriggered && talky.State == Talky.TalkyState.None && !Notifying) Restart ();
 
 			// Animation
 			animator.SetBool ("dead", dead);
