@@ -53,11 +53,9 @@ public static class Run
     public static Player Level(string scene, bool editor = false)
     {
         Start(scene, editor);
-        for (int i = 0; i < 2000 && !(Hero && Hero.talky && Hero.talky.State == Talky.TalkyState.None && Hero.hvel > 0 && !Player.Paused); i++)
-        {
-            if (Player.Paused) { Player.Paused = false; }
-            Frames(1, i % 20 == 0 ? new[] { KeyCode.Return } : new KeyCode[0]);
-        }
+        Frames(3);
+        for (int i = 0; i < 2000 && (Player.Paused || Hero.talky.State != Talky.TalkyState.None); i++)
+            Frames(1, i % 20 != 0 ? new KeyCode[0] : Player.Paused ? new[] { KeyCode.Escape } : new[] { KeyCode.Return });
         Assert.Empty(Host.Errors);
         return Hero;
     }
