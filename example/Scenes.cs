@@ -200,7 +200,7 @@ public static partial class Example
         camera.AddComponent<CameraMan>().locked = map.Locked;
         camera.AddComponent<SmoothCam>();
         Fill(camera.AddComponent<PaletteLookup>());
-        camera.AddComponent<WaterLevel>();
+        new GameObject("WaterLevel").AddComponent<WaterLevel>();
 
         var hud = new GameObject("HUD");
         hud.AddComponent<RectTransform>();

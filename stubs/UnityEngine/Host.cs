@@ -57,7 +57,7 @@ namespace UnityEngine
         /// <summary>Clears every object, scene, asset, queue and the clock, for a new run in the same process.</summary>
         public static void Reset()
         {
-            foreach (var g in objects.ToList()) g.destroyed = true;
+            foreach (var g in objects.ToList()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             objects.Clear(); scenes.Clear(); resources.Clear(); destroyQueue.Clear(); coroutines.Clear();
             pending.Clear(); loads.Clear(); Errors.Clear(); deferring = 0; activeScene = ""; FrameCount = 0;
             Time.Reset();

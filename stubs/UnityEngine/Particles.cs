@@ -1,6 +1,6 @@
 // Stand-in for Unity's ParticleSystem, plain: particles are points that move at their velocity and age each
 // frame; a playing system emits emissionRate per second; with collision enabled, a live particle inside a
-// Collider2D's box dies and OnParticleCollision goes to both objects.
+// Collider2D's box (not a trigger: the collision module ignores triggers) dies and OnParticleCollision goes to both objects.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +27,7 @@ namespace UnityEngine
             public float startLifetime { get; set; }
             public uint randomSeed { get; set; }
         }
-        public sealed class CollisionModule
+        [Serializable] public sealed class CollisionModule
         {
             public bool enabled;
             /// <summary>Layer mask of the colliders that particles hit.</summary>
@@ -120,7 +120,7 @@ namespace UnityEngine
                 for (int i = ps.live.Count - 1; i >= 0; i--)
                 {
                     var p = ps.live[i];
-                    var hit = colliders.FirstOrDefault(c => c && (ps.collision.collidesWith & (1 << c.gameObject.layer)) != 0 && c.Contains2D(p.position));
+                    var hit = colliders.FirstOrDefault(c => c && !c.isTrigger && (ps.collision.collidesWith & (1 << c.gameObject.layer)) != 0 && c.Contains2D(p.position));
                     if (hit == null) continue;
                     ps.live.RemoveAt(i);
                     ps.events.Add(new ParticleCollisionEvent { intersection = p.position, velocity = p.velocity, normal = -p.velocity.normalized, colliderComponent = hit });
