@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,8 +16,11 @@ public static class Run
     public static void Start(string scene = "NewMenu/NewMenu", bool editor = false, string save = null)
     {
         Save = save ?? Path.Combine(Path.GetTempPath(), "runner-tests", Guid.NewGuid().ToString("N"));
+        // A new run reads the saved game from the folder again, as a new process would.
+        typeof(GameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Example.Setup(Save, editor);
         Player.Paused = Player.pauseRequest = false;
+        BasicLevelSelect.Continuing = true;
         MenuCam.Mode = GameMode.Normal;
         MenuCam.Playing = MenuCam.UnlockEverything = false;
         MenuCam.NewUnlock = MenuCam.CurrentWorld = null;

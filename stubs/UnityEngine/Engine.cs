@@ -91,6 +91,8 @@ namespace UnityEngine
         public static void SetString(string key, string value) => Set(key, "s" + value);
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
+        /// <summary>Host, for a new run: the file is read again on next use.</summary>
+        internal static void Forget() { values = null; loadedFrom = null; }
     }
 
     public struct Resolution

@@ -54,13 +54,14 @@ namespace UnityEngine
             foreach (var r in resources.Values) if (!(r is GameObject)) yield return r;
         }
 
-        /// <summary>Clears every object, scene, asset, queue and the clock, for a new run in the same process.</summary>
+        /// <summary>Clears every object, scene, asset, queue, the clock and the loaded PlayerPrefs, for a new run in the same process.</summary>
         public static void Reset()
         {
             foreach (var g in objects.ToList()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             objects.Clear(); scenes.Clear(); resources.Clear(); destroyQueue.Clear(); coroutines.Clear();
             pending.Clear(); loads.Clear(); Errors.Clear(); deferring = 0; activeScene = ""; FrameCount = 0;
             Time.Reset();
+            PlayerPrefs.Forget();
             Camera.onPreRender = null;
         }
 
