@@ -31,12 +31,6 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => Host.Instantiate(original);
         public static T Instantiate<T>(T original) where T : Object => (T)Host.Instantiate(original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            var t = Instantiate(original);
-            (t as GameObject ?? (t as Component)?.gameObject)?.transform.SetParent(parent, false);
-            return t;
-        }
         public static void Destroy(Object obj) => Host.Destroy(obj, false);
         public static void DestroyImmediate(Object obj) => Host.Destroy(obj, true);
         public static void DontDestroyOnLoad(Object obj)

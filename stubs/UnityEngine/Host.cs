@@ -61,6 +61,8 @@ namespace UnityEngine
             objects.Clear(); scenes.Clear(); resources.Clear(); destroyQueue.Clear(); coroutines.Clear();
             pending.Clear(); loads.Clear(); Errors.Clear(); deferring = 0; activeScene = ""; FrameCount = 0;
             Time.Reset();
+            Input.SetKeys(null);
+            Input.EndFrame();
             PlayerPrefs.Forget();
             Camera.onPreRender = null;
         }
