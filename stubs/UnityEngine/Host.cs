@@ -181,7 +181,7 @@ namespace UnityEngine
             if (original is Component comp)
             {
                 var map = new Dictionary<Object, Object>();
-                var clone = Clone(comp.gameObject, map);
+                Clone(comp.gameObject, map);
                 return map[comp];
             }
             throw new NotSupportedException("Instantiate of " + original.GetType().Name);
