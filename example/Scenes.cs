@@ -142,6 +142,7 @@ public static partial class Example
         menu.Scoreboard.FriendsTitle = Add<Text>(Child(menu.Scoreboard.gameObject, "Friends"), "FriendsTitle");
         Fill(menu.Scoreboard);
         Fill(menu);
+        menu.Leaderboard.gameObject.AddComponent<LeaderboardThing>();
     }
 
     static void BuildLevel(LevelDef level)
@@ -265,7 +266,7 @@ public static partial class Example
         hero.DownShootBox.size = new Vector2(1, 2);
         hero.DownShootBox.offset = new Vector2(0.5f, -1);
         int enemies = 1 << EnemyLayer;
-        hero.bulletSys = Effect(go, "Bullets", enemies, 40, 0.5f);
+        hero.bulletSys = Effect(go, "Bullets", enemies, 60, 0.6f);
         hero.bulletSys.transform.localPosition = new Vector3(1, 0.8f);
         hero.bulletSys.transform.localRotation = Quaternion.Euler(0, 0, -90);
         hero.downBulletSys = Effect(go, "DownBullets", enemies, 40, 0.5f);

@@ -1232,8 +1232,8 @@ public abstract class Player : Rollider {
 									Social.ReportScore(trialScore, GoogleBoards[talky.Current.WorldName], success => Debug.Log("Score set: " + success));
 								}
 
-								score.AtomikScore.text = "<color=#7DFFA8FF>" + atomik + "</color> × " + AtomikWeight + " = " + (BankedPoints * AtomikWeight);
-								score.DeathScore.text = "<color=#7DFFA8FF>" + (deaths) + "</color> × " + DeathWeight + " = " + (LevelDeaths * DeathWeight);
+								score.AtomikScore.text = "<color=#7DFFA8FF>" + atomik + "</color> × " + AtomikWeight + " = " + (atomik * AtomikWeight);
+								score.DeathScore.text = "<color=#7DFFA8FF>" + (deaths) + "</color> × " + DeathWeight + " = " + (deaths * DeathWeight);
 
 								score.AtomikLabel.text = Misc.TrialTotalAtomiks.ToUpper();
 								score.DeathLabel.text = Misc.TrialTotalDeaths.ToUpper();
@@ -1352,7 +1352,9 @@ public abstract class Player : Rollider {
 						
 						endFrame = frame;
 						
-					} // else hit a checkpoint
+					} else { // hit a checkpoint
+						FlashAmmount = 1;
+					}
 				}
 
 				FlashAmmount = Mathf.Clamp01(FlashAmmount - 1.0f / 30.0f);

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -56,8 +57,11 @@ public class JobTests
         Run.Frames(60);
         Assert.Equal("Funtown/EnterGaxt", Run.Scene);
 
-        // A save where every level is beaten: Up switches Funtown to Trial and back; Escape twice quits.
+        // A save where every level is beaten and a Funtown score on the board: Up switches Funtown to Trial,
+        // where touching the Leaderboard button shows the board until let go, and back; Escape twice quits.
         GameState.Instance.UnlockEverything(Talky.AllLevels);
+        Social.localUser.Authenticate(null);
+        Social.ReportScore(5600, Player.GoogleBoards["Funtown"], null);
         Run.Start(save: Run.Save);
         Run.Frames(30);
         menu = UnityEngine.Object.FindObjectOfType<MenuCam>();
@@ -66,7 +70,15 @@ public class JobTests
         Run.Press(KeyCode.UpArrow);
         Run.Frames(5);
         Assert.Equal(GameMode.Trial, MenuCam.Mode);
-        Assert.StartsWith("High score: 0", menu.bottom.text);
+        Assert.StartsWith("High score: 5600 | World rank: #1", menu.bottom.text);
+        var board = menu.Scoreboard.GetComponent<CanvasGroup>();
+        var touch = menu.Leaderboard.GetComponent<LeaderboardThing>();
+        touch.OnPointerDown(new PointerEventData());
+        Run.Frames(30);
+        Assert.True(board.alpha > 0.9f);
+        touch.OnPointerUp(new PointerEventData());
+        Run.Frames(30);
+        Assert.True(board.alpha < 0.1f);
         Run.Press(KeyCode.UpArrow);
         Assert.Equal(GameMode.Normal, MenuCam.Mode);
         Run.Press(KeyCode.Escape);

@@ -66,7 +66,13 @@ public class MoreJobTests
         var cps = hero.checkpoints;
         var first = cps[0].RegPal.colors;
         cps.Last().RegPal.colors = Enumerable.Repeat(Color.green, ColorPalette.COLS).ToArray();
-        Run.Frames(200);
+        // passing the middle checkpoint flashes row 0 orange, gone 30 frames later
+        for (int i = 0; i < 300 && hero.FlashAmmount == 0; i++) Run.Frames(1);
+        Assert.InRange(hero.FlashAmmount, 0.9f, 1);
+        float red = Palette().Take(ColorPalette.COLS).Average(c => c.r);
+        Run.Frames(30);
+        Assert.Equal(0, hero.FlashAmmount);
+        Assert.True(red > Palette().Take(ColorPalette.COLS).Average(c => c.r) + 0.3f);
         float x0 = cps[0].transform.position.x, t = (hero.camera.levelPoint.x - x0) / (cps.Last().transform.position.x - x0);
         Assert.InRange(t, 0.3f, 0.9f);
         var px = Palette();

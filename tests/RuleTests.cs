@@ -154,7 +154,7 @@ public class RuleTests
         // Funtown05's water map: off the start platform into water, whose surface is y 0.
         var h = Run.Level("Funtown/Funtown05");
         // Rise high, fall deep below the flip line (y -1.5), then hold Jump: it now pushes him down.
-        Fly(h, 25, p => true);
+        Fly(h, 23, p => true);
         var dive = Fly(h, 60, p => false);
         Assert.True(h.flip, "the dive should take the hero below y -1.5");
         Assert.Equal(-1, h.flipper.localScale.y);
@@ -234,6 +234,59 @@ public class RuleTests
         Assert.InRange(last.x, 20f, 26f); // rewound along the trail to the point of the first checkpoint
         Assert.False(h.dead);
         Assert.Equal(new Vector3(20, 2), h.transform.position);
+        Assert.Empty(Host.Errors);
+    }
+
+    /// <summary>A Spawner of the AllObjects template, placed as a map character places it.</summary>
+    static void Spawn(string name, float x, float y)
+    {
+        var spawner = new GameObject(name + " Spawner").AddComponent<Spawner>();
+        spawner.runjectName = name;
+        spawner.transform.position = new Vector3(x, y);
+    }
+
+    [Fact]
+    public void AnAtomSpawnedAtTheStartIsReadyForThePhysicsOfItsFirstFrame()
+    {
+        // Funtown07 (intro map) starts at x 2; Place spawns an atom at x 6 while the level's objects start.
+        var h = Begin("Funtown/Funtown07", () => Spawn("Atom", 6.5f, 2.5f));
+        for (int i = 0; i < 60 && h.transform.position.x < 7; i++) Run.Frames(1);
+        Assert.Equal(1, h.CurrentPoints);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void HeldGunShootsDownTheShipsHeldInsideTheBulletBoundary()
+    {
+        // Funtown07 with a crop duster at x 60 and a tracker ship at x 80, both held just inside BulletBoundary.
+        var h = Begin("Funtown/Funtown07", () => { Spawn("CropDuster", 60.5f, 6.5f); Spawn("TrackerShip", 80.5f, 6.5f); });
+        var duster = UnityEngine.Object.FindObjectsOfType<CropDuster>().Single(d => d.copy);
+        for (int i = 0; i < 600 && !h.LevelEnded; i++) Run.Frames(1, KeyCode.RightShift);
+        Assert.True(duster.Health <= 0);
+        Assert.True(Player.ShipKilled);
+        Assert.Equal(0, h.DeathCount);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void TheFortiethTrialLevelScoresTheWholeRun()
+    {
+        // Funtown40 (hazard map: spike pits at x 22..27 and 76..79) is index 39, the end of a Trial run.
+        var h = Begin("Funtown/Funtown40", () => { GameState.Instance.UnlockEverything(Talky.AllLevels); MenuCam.Mode = GameMode.Trial; });
+        Player.TotalCoins = 30;
+        Player.TotalDeaths = 4;
+        for (int i = 0; i < 600 && !h.LevelEnded; i++)
+        {
+            float x = h.transform.position.x;
+            Run.Frames(1, x > 19 && x < 28 || x > 73 && x < 80 ? new[] { KeyCode.LeftShift } : None);
+        }
+        Assert.True(h.LevelEnded);
+        Assert.Equal(0, h.DeathCount);
+        var hud = UnityEngine.Object.FindObjectOfType<Tally>();
+        int atomik = 30 + h.BankedPoints;
+        Assert.Equal("TOTAL ATOMIKS", hud.AtomikLabel.text);
+        Assert.Equal("<color=#7DFFA8FF>" + atomik + "</color> × 200 = " + atomik * 200, hud.AtomikScore.text);
+        Assert.Equal("<color=#7DFFA8FF>4</color> × -100 = -400", hud.DeathScore.text);
         Assert.Empty(Host.Errors);
     }
 

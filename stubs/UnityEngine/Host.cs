@@ -323,8 +323,13 @@ namespace UnityEngine
             FrameCount++;
             Time.Advance();
             InControl.InputManager.Update();
-            foreach (var b in Behaviours())
-                if (!b.destroyed && !b.started && b.isActiveAndEnabled) { b.started = true; Send(b, "Start"); }
+            // Behaviours made during this pass get their Start before physics too, as in Unity.
+            for (bool started = true; started;)
+            {
+                started = false;
+                foreach (var b in Behaviours())
+                    if (!b.destroyed && !b.started && b.isActiveAndEnabled) { started = b.started = true; Send(b, "Start"); }
+            }
             Physics2D.Simulate();
             foreach (var b in Behaviours())
                 if (!b.destroyed && b.started && b.isActiveAndEnabled) Send(b, "Update");

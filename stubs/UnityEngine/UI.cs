@@ -1,5 +1,6 @@
-// Stand-in for Unity's UI (UnityEngine.UI, Canvas, CanvasGroup, RectOffset, UnityEvent): the components keep
-// their values and nothing is laid out or drawn; a Button keeps its onClick listeners, which can be invoked.
+// Stand-in for Unity's UI (UnityEngine.UI, Canvas, CanvasGroup, RectOffset, UnityEvent, the pointer handlers of
+// UnityEngine.EventSystems): the components keep their values and nothing is laid out or drawn; a Button keeps its
+// onClick listeners, which can be invoked; no event system sends pointer events: whoever plays the engine calls the handlers.
 using System;
 using System.Collections.Generic;
 
@@ -17,6 +18,21 @@ namespace UnityEngine.Events
         {
             foreach (var l in listeners.ToArray()) l();
         }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData { }
+
+    public interface IPointerDownHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
+    public interface IPointerUpHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
     }
 }
 
