@@ -187,12 +187,7 @@ public static partial class Example
                     poi.NitePal = Palette(poi.gameObject, "Nightmare", (WorldHue(level.World) + 0.5f) % 1, 0.6f);
                 }
             }
-        foreach (var (name, pos) in spawns)
-        {
-            var spawner = new GameObject(name + " Spawner").AddComponent<Spawner>();
-            spawner.runjectName = name;
-            spawner.transform.position = pos;
-        }
+        foreach (var (name, pos) in spawns) Spawner(name, pos);
 
         var start = checkpoints.FirstOrDefault();
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
@@ -237,6 +232,15 @@ public static partial class Example
         new GameObject("Miasma").AddComponent<Miasma>();
         new GameObject("MeasuringStick").AddComponent<MeasuringStick>();
         new GameObject("Bubbles").AddComponent<ParticleSystem>().gameObject.AddComponent<bubblepop>();
+    }
+
+    /// <summary>A Spawner of the AllObjects template called name, where a map character places it.</summary>
+    public static Spawner Spawner(string name, Vector3 position)
+    {
+        var spawner = new GameObject(name + " Spawner").AddComponent<Spawner>();
+        spawner.runjectName = name;
+        spawner.transform.position = position;
+        return spawner;
     }
 
     static Counter Counter(GameObject parent, string name)

@@ -401,10 +401,7 @@ public class PartTests
     // ---- Enemies ----
     static T CopyOf<T>(float x, float y) where T : Runject
     {
-        var s = new GameObject(typeof(T).Name + " Spawner").AddComponent<Spawner>();
-        s.runjectName = typeof(T).Name;
-        s.transform.position = new Vector3(x, y);
-        s.Spawn();
+        Example.Spawner(typeof(T).Name, new Vector3(x, y)).Spawn();
         return Object.FindObjectsOfType<T>().Single(r => r.copy && r.transform.position == new Vector3(x, y));
     }
 
@@ -489,11 +486,9 @@ public class PartTests
                 var got = "";
                 foreach (var (nightmare, baby) in new[] { (false, false), (true, false), (false, true), (true, true) })
                 {
-                    var s = new GameObject("Turret Spawner").AddComponent<Spawner>();
-                    s.runjectName = "Turret";
+                    var s = Example.Spawner("Turret", new Vector3(x += 3, 40));
                     s.Nightmare = nightmare;
                     s.Baby = baby;
-                    s.transform.position = new Vector3(x += 3, 40);
                     s.Spawn();
                     got += Object.FindObjectsOfType<Turret>().Count(t => t.transform.position == s.transform.position);
                 }

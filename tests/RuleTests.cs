@@ -237,19 +237,11 @@ public class RuleTests
         Assert.Empty(Host.Errors);
     }
 
-    /// <summary>A Spawner of the AllObjects template, placed as a map character places it.</summary>
-    static void Spawn(string name, float x, float y)
-    {
-        var spawner = new GameObject(name + " Spawner").AddComponent<Spawner>();
-        spawner.runjectName = name;
-        spawner.transform.position = new Vector3(x, y);
-    }
-
     [Fact]
     public void AnAtomSpawnedAtTheStartIsReadyForThePhysicsOfItsFirstFrame()
     {
         // Funtown07 (intro map) starts at x 2; Place spawns an atom at x 6 while the level's objects start.
-        var h = Begin("Funtown/Funtown07", () => Spawn("Atom", 6.5f, 2.5f));
+        var h = Begin("Funtown/Funtown07", () => Example.Spawner("Atom", new Vector3(6.5f, 2.5f)));
         for (int i = 0; i < 60 && h.transform.position.x < 7; i++) Run.Frames(1);
         Assert.Equal(1, h.CurrentPoints);
         Assert.Empty(Host.Errors);
@@ -259,7 +251,11 @@ public class RuleTests
     public void HeldGunShootsDownTheShipsHeldInsideTheBulletBoundary()
     {
         // Funtown07 with a crop duster at x 60 and a tracker ship at x 80, both held just inside BulletBoundary.
-        var h = Begin("Funtown/Funtown07", () => { Spawn("CropDuster", 60.5f, 6.5f); Spawn("TrackerShip", 80.5f, 6.5f); });
+        var h = Begin("Funtown/Funtown07", () =>
+        {
+            Example.Spawner("CropDuster", new Vector3(60.5f, 6.5f));
+            Example.Spawner("TrackerShip", new Vector3(80.5f, 6.5f));
+        });
         var duster = UnityEngine.Object.FindObjectsOfType<CropDuster>().Single(d => d.copy);
         for (int i = 0; i < 600 && !h.LevelEnded; i++) Run.Frames(1, KeyCode.RightShift);
         Assert.True(duster.Health <= 0);
