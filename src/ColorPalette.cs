@@ -80,7 +80,7 @@ public class ColorPalette : MonoBehaviour {
 	}
 	/// <summary>
 	/// Row 0 is the source; row j takes row 0's hue shifted by rotation*360*j/(indices-1) plus
-	/// cycle*360 degrees. With indices = 1 this divides 0 by 0.
+	/// cycle*360 degrees. With indices = 1 only row 0 is written, turned by the cycle alone.
 	/// </summary>
 	public static void Rotate(float rotation, float cycle, int indices) {
 		if (!Effects) {
@@ -98,7 +98,7 @@ public class ColorPalette : MonoBehaviour {
 			HUSL.HuslColor hcol = new HUSL.HuslColor(colori);
 			float start = hcol.H;
 			for (int j = 0; j < indices; j++) {
-				float time = j/(float)(indices-1);
+				float time = j/(float)Mathf.Max(1, indices-1);
 				hcol.H = (start + (rotation*360)*time + (cycle*360f)) % 360;
 				Pixels[i+COLS*j] = hcol.ToRGB();
 			}
@@ -196,7 +196,7 @@ public class ColorPalette : MonoBehaviour {
 			HUSL.HuslColor hcol = new HUSL.HuslColor(colori);
 			float start = hcol.H;
 			for (int j = 0; j < indices; j++) {
-				float time = j/(float)(indices-1);
+				float time = j/(float)Mathf.Max(1, indices-1);
 				hcol.H = (start + (rotation*360)*time + (cycle*360f)) % 360;
 				hcol.S = 100f;
 				Pixels[i+COLS*j] = hcol.ToRGB();
@@ -353,8 +353,8 @@ public class ColorPalette : MonoBehaviour {
 			float mono = 0.21f*colori.r + 0.72f*colori.g + 0.07f*colori.b;
 			mono *= 2;
 			// Smooth S-curve on doubled luminance: below the midpoint it squares, above it
-			// mirrors, then it maps to the range -1..1 times intensity.
-			mono = mono >= 1? 1f - (2f-mono)*(2f-mono) : mono*mono;
+			// mirrors, meeting at 0.5; then it maps to the range -1..1 times intensity.
+			mono = mono >= 1? 1f - (2f-mono)*(2f-mono)/2f : mono*mono/2f;
 			mono = (mono*2-1) * intensity;
 			// The three sine phases sit 120 degrees apart, so t sweeps the boost through red,
 			// green and blue.

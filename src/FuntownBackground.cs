@@ -5,7 +5,7 @@ public static class FuntownBackground
 {
     /// <summary>
     /// Renders the Custom/NoiseGun shader once into a new 2048² point-filtered texture. Each call
-    /// creates a new texture and material.
+    /// creates a new texture; the material is destroyed after the blit.
     /// </summary>
     public static RenderTexture GenerateTex()
     {
@@ -13,7 +13,9 @@ public static class FuntownBackground
         result.antiAliasing = 1;
         result.filterMode = FilterMode.Point;
         result.Create();
-        Graphics.Blit(null,result,new Material(Shader.Find("Custom/NoiseGun")));
+        Material mat = new Material(Shader.Find("Custom/NoiseGun"));
+        Graphics.Blit(null,result,mat);
+        Object.DestroyImmediate(mat);
         return result;
     }
 }

@@ -168,7 +168,7 @@ abstract public class Killject : Runject
                     damage = Mathf.Clamp(damage, 0, 1.5f);
                     // Example: a hit from 0 gives 1, and the next frame drains it to 0.7. That
                     // sets _Damage to 1 (1.4 clamped) and scale to 70% of the way to damageScale.
-                    if (damage != pre)
+                    if (damage != pre && renderer != null)
                     {
                         renderer.material.SetFloat("_Damage", Mathf.Clamp01(damage * 2));
                         renderer.transform.localScale = Vector3.Lerp(baseScale, new Vector3(baseScale.x * damageScale.x, baseScale.y * damageScale.y, baseScale.z * damageScale.z), Mathf.Clamp01(damage));

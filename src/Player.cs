@@ -755,7 +755,7 @@ public abstract class Player : Rollider {
 			
 			// The end sound is timed to fire 23 points before the rewind finishes, or at its start
 			// when the trail is shorter than that.
-			if (checkframe == Mathf.Min(FlyTime, 23)) deathend.Play();
+			if (checkframe == Mathf.Min(FlyTime, lastcheckframe + 23)) deathend.Play();
 			
 			checkframe--;
 

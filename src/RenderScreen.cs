@@ -37,11 +37,12 @@ public class RenderScreen : MonoBehaviour
         Shader.SetGlobalFloat("_RunTime", t);
         Shader.DisableKeyword("REPLACED");
         Shader.EnableKeyword("INDEXED");
-        // A texture swapped off the camera is released on a later Update, not in the frame it is
-        // replaced.
+        // A texture swapped off the camera is released and destroyed on a later Update, not in the
+        // frame it is replaced.
         if(old != null)
         {
             old.Release();
+            Destroy(old);
         }
         // Rebuilds on request, when the camera texture is missing or lost, when the letterbox
         // override toggles, or when the screen size changes.

@@ -70,10 +70,10 @@ public class SmoothCam : MonoBehaviour
     /// Integer pixel scale so 19 tiles fit: 1080/16 = 67, 67/19 = 3.53, so 3. A height of 1536 is
     /// pinned to 4 instead of 5.
     /// </summary>
-    public static int PPP {get {return Screen.height == 1536 ? Mathf.FloorToInt(2) * 2 : (Mathf.FloorToInt(Screen.height/16/19f)); }}
+    public static int PPP {get {return Screen.height == 1536 ? Mathf.FloorToInt(2) * 2 : Mathf.Max(1, Mathf.FloorToInt(Screen.height/16/19f)); }}
     public static bool PixelPerfectReasonable {get {
 		bool ret = Application.platform == RuntimePlatform.IPhonePlayer && Mathf.Abs((float)Screen.width/Screen.height-1280f/960)<0.01f
-        || Screen.height / Mathf.FloorToInt((float)(Screen.height/16/19f)) - 304 < 64;
+        || Screen.height / Mathf.Max(1, Mathf.FloorToInt((float)(Screen.height/16/19f))) - 304 < 64;
         return ret;
     }}
     

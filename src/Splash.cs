@@ -87,7 +87,7 @@ public class Splash : MonoBehaviour
             }
         }
         // Columns scrolled in on the right start at rest.
-        for(int i=waterpixels.Length - diff; i< waterpixels.Length; i++)
+        for(int i=Mathf.Max(0, waterpixels.Length - diff); i< waterpixels.Length; i++)
         {
             waterbuf[i].vel = 0;
             waterbuf[i].y = 0;

@@ -53,7 +53,7 @@ public class Stars : MonoBehaviour
         // seed is restored at the end.
         int rnd = Random.seed;
         Random.seed = SceneManager.GetActiveScene().name.GetHashCode();
-        for (int i = 0; i < StarCount; i++, i++)
+        for (int i = 0; i < StarCount; i++)
         {
             int offs = 4 * i;
             // Spread grows with depth so far stars cover a similar view angle. Vertical spread is

@@ -515,12 +515,15 @@ public class TileChunk : MonoBehaviour {
 		bmsh.uv = bverts;
 
 
+		// The meshes of the last build are replaced, so they are destroyed first.
+		DeleteMeshes();
 		GetComponent<MeshFilter> ().sharedMesh = msh;
 
 		var bg = transform.Find("Background");
 		var bmf = bg.GetComponent<MeshFilter> ();
 		// The background object is disabled when there are no background tiles.
 		bmf.sharedMesh = nb > 0 ? bmsh : null;
+		if (nb == 0) DestroyImmediate(bmsh);
 		bg.gameObject.SetActive (nb > 0);
 		return this;
 	}

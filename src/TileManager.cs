@@ -182,8 +182,7 @@ public class TileManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Sets the active area to the bounding box of all chunks. With no chunks the bounds stay at
-	/// int.MaxValue/MinValue.
+	/// Sets the active area to the bounding box of all chunks. With no chunks the area is empty.
 	/// </summary>
 	void activateChunks() {
 		var minX = int.MaxValue;
@@ -196,6 +195,10 @@ public class TileManager : MonoBehaviour {
 			minY = Mathf.Min(minY, c.Value.loc.Y);
 			maxX = Mathf.Max(maxX, c.Value.loc.X);
 			maxY = Mathf.Max(maxY, c.Value.loc.Y);
+		}
+		if (chunks.Count == 0) {
+			minX = minY = 0;
+			maxX = maxY = -1;
 		}
 		activeChunksLoc = new Coord(minX, minY);
 		activeChunkHCount = maxX - minX + 1;

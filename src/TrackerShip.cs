@@ -76,8 +76,8 @@ public class TrackerShip : Killject
     {
         if (Health <= 0)
         {
-            // Loop keeps running for the rest of this frame after Die.
             Die();
+            return;
         }
 
         if (transform.position.x > exitX)

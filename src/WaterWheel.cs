@@ -81,13 +81,13 @@ public class WaterWheel : Killject {
 
 		rotation += anglevel;
 
-		if (anglevel>0f) {
+		if (anglevel!=0f) {
 			if (!Grind.isPlaying) {
 				Grind.time=UnityEngine.Random.value*Grind.clip.length;
 				Grind.Play();
 			}
-			Grind.volume = Mathf.Clamp01(anglevel/10f);
-			Grind.pitch = 1f+Mathf.Clamp01(anglevel/30f)/12f;
+			Grind.volume = Mathf.Clamp01(Mathf.Abs(anglevel)/10f);
+			Grind.pitch = 1f+Mathf.Clamp01(Mathf.Abs(anglevel)/30f)/12f;
 		}
 		else {
 			if (Grind.isPlaying) {

@@ -50,6 +50,10 @@ public class MoreJobTests
         Assert.Equal(96, c0.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
         Assert.Equal(16, c0.transform.Find("Background").GetComponent<MeshFilter>().sharedMesh.vertices.Length);
         Assert.Same(m.chunks[new Coord(1, 0)].tiles[TileChunk.countPadded + 2], c0.tiles[(TileChunk.countPadded - 1) * TileChunk.countPadded + 2]);
+        // a rebuild destroys the meshes it replaces
+        var old = c0.GetComponent<MeshFilter>().sharedMesh;
+        m.UpdateChunks();
+        Assert.True(old == null);
         // Cleanup drops the ring of empty chunks that stitching made
         Assert.True(m.chunks.Count > 6);
         m.Cleanup();

@@ -54,6 +54,22 @@ public class PartTests
             }
             Near(new Color(0.2f, 0.3f, 0.4f), Px(px, i, 3), 1e-6f);
         }
+        // a single row turns by the cycle alone
+        Rows(band);
+        ColorPalette.Rotate(0.5f, 0.25f, 1);
+        for (int i = 0; i < 64; i++)
+            Assert.True(HueGap((new HUSL.HuslColor(band[i]).H + 90) % 360, new HUSL.HuslColor(ColorPalette.Sample(i)).H) < 0.5f, $"entry {i}");
+    }
+
+    [Fact]
+    public void CurveShiftsByAnSCurveOfLuminanceWithNoJumpAtTheMiddle()
+    {
+        Rows(Enumerable.Range(0, 64).Select(i => new Color(i / 63f, i / 63f, i / 63f)).ToArray());
+        // at t = 0.25 red takes the whole shift: -1 at black, +1 at white, and each grey stays just above the one below
+        ColorPalette.Curve(1, 0.25f);
+        Near(-1, ColorPalette.Sample(0).r);
+        Near(2, ColorPalette.Sample(63).r);
+        for (int i = 1; i < 64; i++) Assert.InRange(ColorPalette.Sample(i).r - ColorPalette.Sample(i - 1).r, 0, 0.1f);
     }
 
     [Fact]
@@ -421,6 +437,12 @@ public class PartTests
             Near(1 + 0.2f * left, body.transform.localScale.x, 1e-4f);
             Near(Mathf.Clamp01(left * 2), body.material.GetFloat("_Damage"), 1e-4f);
         }
+        // an enemy with no renderer takes its hits all the same
+        var bare = CopyOf<CropDuster>(cam.levelPoint.x + 15, 6.5f);
+        bare.renderer = null;
+        bare.Shoot(Run.Hero.Shootbox.gameObject);
+        Run.Frames(2);
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]
