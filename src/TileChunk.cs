@@ -156,7 +156,6 @@ public class TileChunk : MonoBehaviour {
 	/// into an empty buffer.
 	/// </summary>
 	public void Swap() {
-		Vector3 s = Vector3.zero;
 		for (int i = 0; i < count; i++) {
 			for (int j = 0; j < count; j++) {
 				int index = (i + 1) * countPadded + (j + 1);
@@ -229,10 +228,7 @@ public class TileChunk : MonoBehaviour {
 		var cc = loc.X * count;
 		var rc = loc.Y * count;
 
-		var nt = tm.activeTiles;
-
 		Vector3 v = new Vector3();
-		Vector2 u = new Vector2();
 
 		// The global Unity seed is saved and restored at the end so this chunk's reseeding does
 		// not alter other random use.
@@ -245,41 +241,36 @@ public class TileChunk : MonoBehaviour {
 		for (int i = 0; i < NRAND; i++) {
 			rands [i] = UnityEngine.Random.value;
 		}
-		int foo = (loc.X - tm.activeChunksLoc.X) * count - 1;
-		int bar = (loc.Y - tm.activeChunksLoc.Y) * count - 1;
 		for (int x = 1; x < count + 1; x++) {
 			for (int y = 1; y < count + 1; y++) {
 				int index = x * countPadded + y;
 				Tile buff = buffer [index];
 				Tile ct = tiles [index];
 
-				int j = foo + x;
-				int k = bar + y;
-
-				var indexN = index + countPadded;
-				var indexS = index - countPadded;
-				var indexW = index - 1;
-				var indexE = index + 1;
+				var indexE = index + countPadded;
+				var indexW = index - countPadded;
+				var indexS = index - 1;
+				var indexN = index + 1;
 
 				var s = types[ct.Sprite];
 				var rules = s.rules;
 
+				var nt = tiles [indexN];
+				var st = tiles [indexS];
 				var et = tiles [indexE];
 				var wt = tiles [indexW];
-				var nt1 = tiles [indexN];
-				var st = tiles [indexS];
 
+				var N = types [nt.Sprite];
+				var S = types [st.Sprite];
 				var E = types [et.Sprite];
 				var W = types [wt.Sprite];
-				var N = types [nt1.Sprite];
-				var S = types [st.Sprite];
 
 				bool stopped = false;
 
 				// Rules are tried in order and the first one that matches ends the search.
-				for (int zz = 0; zz < 10; zz++) {
-					var krak = 1 << zz;
-					var rule = rules[zz];
+				for (int r = 0; r < 10; r++) {
+					var ruleBit = 1 << r;
+					var rule = rules[r];
 
 					var rN = types[rule.N];
 					var rS = types[rule.S];
@@ -289,40 +280,40 @@ public class TileChunk : MonoBehaviour {
 					// Each check passes when the neighbour is the rule's type exactly, or, for a
 					// class rule, carries all of its SetField bits; the rule's flag can invert the
 					// result.
-					bool NN = ((E.Sprite == rN.Sprite) | (rN.TileClass & ((rN.SetField & E.SetField) == rN.SetField))) ^ rule.NN;
-					bool NS = ((W.Sprite == rS.Sprite) | (rS.TileClass & ((rS.SetField & W.SetField) == rS.SetField))) ^ rule.NS;
-					bool NE = ((N.Sprite == rE.Sprite) | (rE.TileClass & ((rE.SetField & N.SetField) == rE.SetField))) ^ rule.NE;
-					bool NW = ((S.Sprite == rW.Sprite) | (rW.TileClass & ((rW.SetField & S.SetField) == rW.SetField))) ^ rule.NW;
+					bool NN = ((N.Sprite == rN.Sprite) | (rN.TileClass & ((rN.SetField & N.SetField) == rN.SetField))) ^ rule.NN;
+					bool NS = ((S.Sprite == rS.Sprite) | (rS.TileClass & ((rS.SetField & S.SetField) == rS.SetField))) ^ rule.NS;
+					bool NE = ((E.Sprite == rE.Sprite) | (rE.TileClass & ((rE.SetField & E.SetField) == rE.SetField))) ^ rule.NE;
+					bool NW = ((W.Sprite == rW.Sprite) | (rW.TileClass & ((rW.SetField & W.SetField) == rW.SetField))) ^ rule.NW;
 
 					// Counts the neighbour checks that failed; the rule fires only if the tile has
 					// that rule's bit set and the failures are at most MissCount.
-					int recount = 4 - ((NN ? 1 : 0) + (NS ? 1 : 0) + (NE ? 1 : 0) + (NW ? 1 : 0));
+					int misses = 4 - ((NN ? 1 : 0) + (NS ? 1 : 0) + (NE ? 1 : 0) + (NW ? 1 : 0));
 
 					//if match
-					if ((ct.follows & krak) == krak &&
-						recount <= rule.MissCount) {
+					if ((ct.follows & ruleBit) == ruleBit &&
+						misses <= rule.MissCount) {
 						stopped = true;
 						// Wrapping at 1062 leaves room for the 50 reads below (1062 + 50 = 1112 <
 						// 1113).
 						rand_index %= 1062;
-						var curRule = rules [zz];
+						var curRule = rules [r];
 						bool good;
 						int T_bits = 0;
 						int NT_bits = 0;
 						int ST_bits = 0;
 						int ET_bits = 0;
 						int WT_bits = 0;
-						for (var u_ = 0; u_ < 10; u_++) {
-							good = (rands [rand_index++] <= types [curRule.T].rules [u_].P);
-							T_bits |= (good ? 1 : 0) << u_;
-							good = (rands [rand_index++] <= types [curRule.NT].rules [u_].P);
-							NT_bits |= (good ? 1 : 0) << u_;
-							good = (rands [rand_index++] <= types [curRule.ST].rules [u_].P);
-							ST_bits |= (good ? 1 : 0) << u_;
-							good = (rands [rand_index++] <= types [curRule.ET].rules [u_].P);
-							ET_bits |= (good ? 1 : 0) << u_;
-							good = (rands [rand_index++] <= types [curRule.WT].rules [u_].P);
-							WT_bits |= (good ? 1 : 0) << u_;
+						for (var bit = 0; bit < 10; bit++) {
+							good = (rands [rand_index++] <= types [curRule.T].rules [bit].P);
+							T_bits |= (good ? 1 : 0) << bit;
+							good = (rands [rand_index++] <= types [curRule.NT].rules [bit].P);
+							NT_bits |= (good ? 1 : 0) << bit;
+							good = (rands [rand_index++] <= types [curRule.ST].rules [bit].P);
+							ST_bits |= (good ? 1 : 0) << bit;
+							good = (rands [rand_index++] <= types [curRule.ET].rules [bit].P);
+							ET_bits |= (good ? 1 : 0) << bit;
+							good = (rands [rand_index++] <= types [curRule.WT].rules [bit].P);
+							WT_bits |= (good ? 1 : 0) << bit;
 						}
 
 						if (curRule.Particle != null) {
@@ -342,10 +333,10 @@ public class TileChunk : MonoBehaviour {
 							}
 						}
 
-						var B = buffer [indexE];
-						var A = buffer [indexW];
 						var NB = buffer [indexN];
 						var SB = buffer [indexS];
+						var EB = buffer [indexE];
+						var WB = buffer [indexW];
 						// Something already written to this buffer cell by a neighbour's growth is
 						// kept.
 						if (buff.Sprite == 0) {
@@ -355,21 +346,21 @@ public class TileChunk : MonoBehaviour {
 						// Growth targets are written only into empty cells unless GrowInto allows
 						// overwriting. Writes to padding cells land in neighbour buffers through
 						// the stitched references.
-						if (curRule.NT != 0 && (E.Sprite == 0 || curRule.GrowInto)) {
-							B.Sprite = curRule.NT;
-							B.follows = NT_bits;
+						if (curRule.NT != 0 && (N.Sprite == 0 || curRule.GrowInto)) {
+							NB.Sprite = curRule.NT;
+							NB.follows = NT_bits;
 						}
-						if (curRule.ST != 0 && (W.Sprite == 0 || curRule.GrowInto)) {
-							A.Sprite = curRule.ST;
-							A.follows = ST_bits;
+						if (curRule.ST != 0 && (S.Sprite == 0 || curRule.GrowInto)) {
+							SB.Sprite = curRule.ST;
+							SB.follows = ST_bits;
 						}
-						if (curRule.ET != 0 && (N.Sprite == 0 || curRule.GrowInto)) {
-							NB.Sprite = curRule.ET;
-							NB.follows = ET_bits;
+						if (curRule.ET != 0 && (E.Sprite == 0 || curRule.GrowInto)) {
+							EB.Sprite = curRule.ET;
+							EB.follows = ET_bits;
 						}
-						if (curRule.WT != 0 && (S.Sprite == 0 || curRule.GrowInto)) {
-							SB.Sprite = curRule.WT;
-							SB.follows = WT_bits;
+						if (curRule.WT != 0 && (W.Sprite == 0 || curRule.GrowInto)) {
+							WB.Sprite = curRule.WT;
+							WB.follows = WT_bits;
 						}
 						break;
 					}
@@ -406,7 +397,6 @@ public class TileChunk : MonoBehaviour {
 		for (int i = 0; i < count; i++) {
 			for (int j = 0; j < count; j++) {
 				int index = (i + 1) * countPadded + (j + 1);
-				Tile b = buffer [index];
 				Tile t = tiles [index];
 				TileType type = types [t.Sprite];
 
@@ -432,8 +422,8 @@ public class TileChunk : MonoBehaviour {
 		var bvertices = new Vector3[nb * 4];
 		var btris = new int[nb * 6];
 
-		int foo = (loc.X - m.activeChunksLoc.X) * count;
-		int bar = (loc.Y - m.activeChunksLoc.Y) * count;
+		int offsetX = (loc.X - m.activeChunksLoc.X) * count;
+		int offsetY = (loc.Y - m.activeChunksLoc.Y) * count;
 
 		int kn = 0;
 		int xn = 0;
@@ -441,13 +431,12 @@ public class TileChunk : MonoBehaviour {
 		for (int x = 0; x < count; x++) {
 			for (int y = 0; y < count; y++) {
 				int index = (x + 1) * countPadded + (y + 1);
-				Tile b = buffer [index];
 				Tile ct = tiles [index];
 				TileType type = types [ct.Sprite];
 
 				if (UnityEngine.Application.isPlaying) {
-					m.activeTiles [foo + x + (bar + y) * TileManager.activeChunkHCount * count] = ct;
-					m.solids [foo + x + (bar + y) * TileManager.activeChunkHCount * count] = type.Solid;
+					m.activeTiles [offsetX + x + (offsetY + y) * TileManager.activeChunkHCount * count] = ct;
+					m.solids [offsetX + x + (offsetY + y) * TileManager.activeChunkHCount * count] = type.Solid;
 				}
 
 				int sprite = type.Invisible && UnityEngine.Application.isPlaying ? 0 : ct.Sprite;
@@ -470,10 +459,10 @@ public class TileChunk : MonoBehaviour {
 					for(int a = 0; a < 2; a++)
 					for(int l = 0; l < 2; l++) {
 						int B = A + a * 2 + l;
-						bvertices [B] = new Vector3 ((float)(x+a), (float)(y+l));
+						bvertices [B] = new Vector3 (x+a, y+l);
 						// The atlas row is flipped because row 0 is at the top of the texture
 						// while V starts at the bottom.
-						bverts [B] = new Vector2 (b_uv_x + pad + a*tileSize, (63) / 64f - b_uv_y + pad + l*tileSize);
+						bverts [B] = new Vector2 (b_uv_x + pad + a*tileSize, 63 / 64f - b_uv_y + pad + l*tileSize);
 					}
 
 					int B_ = 6 * xn;
@@ -492,8 +481,8 @@ public class TileChunk : MonoBehaviour {
 					for(int a = 0; a < 2; a++)
 						for(int l = 0; l < 2; l++) {
 							int B = A + a * 2 + l;
-							vertices [B] = new Vector3 ((float)(x+a), (float)(y+l));
-							verts [B] = new Vector2 (b_uv_x + pad + a*tileSize, (63) / 64f - b_uv_y + pad + l*tileSize);
+							vertices [B] = new Vector3 (x+a, y+l);
+							verts [B] = new Vector2 (b_uv_x + pad + a*tileSize, 63 / 64f - b_uv_y + pad + l*tileSize);
 						}
 
 					int B_ = 6 * kn;

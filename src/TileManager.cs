@@ -145,16 +145,16 @@ public class TileManager : MonoBehaviour {
 		}
 		foreach(var ch in chunks.Values) {
 			// True means no inner tile has a sprite, and the chunk is then removed.
-			bool notEmpty = true;
+			bool empty = true;
 			for (int i = 1; i < TileChunk.count + 1; i++) {
 				for (int j = 1; j < TileChunk.count + 1; j++) {
 					int index = i * TileChunk.countPadded + j;
 					Tile c = ch.tiles [index];
 					if (c.Sprite != 0)
-						notEmpty = false;
+						empty = false;
 				}
 			}
-			if (notEmpty)
+			if (empty)
 				destroyed.Add(ch);
 		}
 		foreach(var ch in destroyed) {
@@ -214,7 +214,6 @@ public class TileManager : MonoBehaviour {
 				var loc = new Coord(activeChunksLoc.X + i, activeChunksLoc.Y + j);
 
 				var c = getChunkAt(loc);
-				var d = air;
 
 				// getChunkAt creates any missing neighbour, so a ring of empty chunks grows around
 				// the area; they are rolled by CheckSetup before stitching.
@@ -302,7 +301,7 @@ public class TileManager : MonoBehaviour {
 			// Only the first and last checkpoint by x get the palettes of the entry for this
 			// conversation; existing POIs are removed only in this case.
 			if (checkPoints.Count > 1 && current != null && convo.Texts.Length >= 5) {
-				var directory = convo.Texts [convo.IndexOf (current) / 10].Palette;
+				var directory = convo.Texts [convo.IndexOf (current) / Talky.actCount].Palette;
 
 				foreach (var e in existing)
 					DestroyImmediate (e.gameObject);
@@ -373,8 +372,8 @@ public class TileManager : MonoBehaviour {
 
 	public TileChunk getChunkFor(Coord c) {
 		// Floor division keeps negative coordinates right: x = -1 maps to chunk -1, not 0.
-		var tower = new Coord(Mathf.FloorToInt((float)(c.X) / TileChunk.count), Mathf.FloorToInt((float)(c.Y) / TileChunk.count));
-		return getChunkAt(tower);
+		var chunkLoc = new Coord(Mathf.FloorToInt((float)c.X / TileChunk.count), Mathf.FloorToInt((float)c.Y / TileChunk.count));
+		return getChunkAt(chunkLoc);
 	}
 
 	/// <summary>
