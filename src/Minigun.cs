@@ -59,14 +59,14 @@ public class Minigun : Player
                         {
                             makeCasing();
                             Fire(downBulletSys);
-                            curshot = (curshot + 1) % 5;
+                            curshot = (curshot + 1) % shootsounds;
                             AudioSource thisShot = shots[curshot];
                             shotpitch += .1f;
                             thisShot.pitch = shotpitch;
                             thisShot.Play();
                             // Five sources are cycled in steps of one; stopping the one three
                             // ahead halts the oldest still-playing shot.
-                            shots[(curshot + 3) % 5].Stop();
+                            shots[(curshot + 3) % shootsounds].Stop();
                             DownShootClock++;
                             downshootframes = 2;
                         }
@@ -80,11 +80,11 @@ public class Minigun : Player
                             flash.Emit(1);
                         // Sideways fire steps two sources and stops the one four ahead, which is
                         // the previous shot.
-                        curshot = (curshot + 2) % 5;
+                        curshot = (curshot + 2) % shootsounds;
                         AudioSource thisShot = shots[curshot];
                         thisShot.pitch = shotpitch = 1;
                         thisShot.Play();
-                        shots[(curshot + 4) % 5].Stop();
+                        shots[(curshot + 4) % shootsounds].Stop();
                         ShootClock++;
                         shootframes = 2;
                     }
@@ -100,8 +100,8 @@ public class Minigun : Player
         shotpitch = Mathf.Clamp(shotpitch - .05f / bulletFrequency, .5f, 1.25f);
 
         
-        bool trumpMeThrump = GUN || JUMP;
-        if (trumpMeThrump && animInfo.nameHash != jump)
+        bool firing = GUN || JUMP;
+        if (firing && animInfo.nameHash != jump)
             camera.Shake(GUN);
 
         if (ground)
@@ -110,7 +110,7 @@ public class Minigun : Player
         }
         else kick.Pause();
 
-        animator.SetFloat("Shoot", trumpMeThrump ? 1 : 0);
+        animator.SetFloat("Shoot", firing ? 1 : 0);
         // Held for two frames so a single-frame press still sets the animator flag.
         if (JUMP) jumpframes = 2;
         animator.SetBool("Jump", jumpframes > 0);

@@ -250,7 +250,7 @@ public abstract class Player : Rollider {
 		// is moved 2 units further back.
 		if (Application.isMobilePlatform && 
 			SceneManager.GetActiveScene().name.Contains("Lunar/") && 
-			(float)Screen.width / (float)Screen.height > 1.4433334f) {
+			(float)Screen.width / Screen.height > 1.4433334f) {
 			ScreenEdge = 7;
 		} else {
 			ScreenEdge = 5;
@@ -504,8 +504,8 @@ public abstract class Player : Rollider {
 		// A result above 1 means a slope bit is set as well as plain solid; the slope branches
 		// lift or drop next.y by the horizontal step, for a 45-degree ramp, then test the new spot
 		// again. Death tiles skip this so the player is not pushed off them.
-		if (colliding > 1 && (check & (int)TileType.Death) == 0) {
-			if ((colliding & (int)TileType.SlopeA) != 0) {
+		if (colliding > 1 && (check & TileType.Death) == 0) {
+			if ((colliding & TileType.SlopeA) != 0) {
 				// SlopeRight
 				float n = (next.x - now.x);
 				next.y = now.y + n;
@@ -515,21 +515,21 @@ public abstract class Player : Rollider {
 				// flipped.
 				ramp = !flip;
 				ground = !flip;
-			} else if ((colliding & (int)TileType.SlopeB) != 0) {
+			} else if ((colliding & TileType.SlopeB) != 0) {
 				// SlopeLeft
 				float n = -(next.x - now.x);
 				next.y = now.y + n;
 				vel.y = Mathf.Min(0, vel.y);
 				ramp = flip;
 				ground = flip;
-			} else if ((colliding & (int)TileType.SlopeC) != 0) {
+			} else if ((colliding & TileType.SlopeC) != 0) {
 				// HardSlopeRight
 				float n = -(next.x - now.x);
 				next.y = now.y + n;
 				ramp = !flip;
 				ground = !flip;
 				vel.y = Mathf.Max(vel.y, -vel.x);
-			} else if ((colliding & (int)TileType.SlopeD) != 0) {
+			} else if ((colliding & TileType.SlopeD) != 0) {
 				// HardSlopeLeft
 				float n = next.x - now.x;
 				next.y = now.y + n;
@@ -555,7 +555,7 @@ public abstract class Player : Rollider {
 		// Still blocked: the previous velocity is restored and three fallbacks are tried in order,
 		// keeping x only, keeping y only, then staying put; each zeroes the velocity along the
 		// axis it cancels.
-		if (colliding != 0 && (check & (int)TileType.Death) == 0) {
+		if (colliding != 0 && (check & TileType.Death) == 0) {
 			
 			vel = lastvel;
 			next = transform.position + vel * DeltaTime;
@@ -592,7 +592,7 @@ public abstract class Player : Rollider {
 			}
 		}
 
-		if ((check & (int)TileType.Death) != 0) {
+		if ((check & TileType.Death) != 0) {
 			Die();
 			transform.position = next;
 		}
@@ -689,7 +689,7 @@ public abstract class Player : Rollider {
 		
 		deathsound.Play();
 
-		DeathHold = 20;
+		DeathHold = DeathTime;
 		
 		// FlyTime remembers how many points the rewind must cover, so ResetLevel can detect its
 		// first step (checkframe == FlyTime) and compute progress.
@@ -711,7 +711,7 @@ public abstract class Player : Rollider {
 
 	int LevelDeaths = 0;
 	
-	int DeathHold = 20;
+	int DeathHold = DeathTime;
 
 	Vector3 deathAvg;
 	
@@ -780,7 +780,7 @@ public abstract class Player : Rollider {
 
 		} else {
 			
-			whiteflash = 20;
+			whiteflash = fullwhite;
 			
 			spriterenderer.sortingLayerName = "Rungun";
 			spriterenderer.material.SetFloat("_Damage", 0);
@@ -1006,7 +1006,7 @@ public abstract class Player : Rollider {
 			
 			phmod = Mathf.SmoothDamp(phmod, talky.State == Talky.TalkyState.None && !Notifying ? 1 : 0, ref phvel, .5f);
 
-			portalhum.volume = Mathf.Pow((float)f, 3.5f) * phmod;
+			portalhum.volume = Mathf.Pow(f, 3.5f) * phmod;
 		}
 		
         SetPalette(camera.levelPoint);
@@ -1082,7 +1082,6 @@ public abstract class Player : Rollider {
 
         if (Paused) {
             Pausing = Pausing + NormalDeltaTime;
-            float p = Mathf.Clamp01(Pausing/0.3f);
         } else {
             Pausing = 0;
         }
@@ -1118,13 +1117,13 @@ public abstract class Player : Rollider {
 					spriterenderer.enabled = !(corporeal < 1 && frame % 2 != 0) || dead;
 				}
 
-				X ();
+				KeepPace ();
 				
 				GunLoop ();
 				
 				// Quadratic vertical drag: 0.0013 × v², so 40 units per second loses about 2.08
 				// units per second each frame.
-				float DragBreak = vel.y*vel.y*yfriction*Mathf.Sign((float)vel.y);
+				float DragBreak = vel.y*vel.y*yfriction*Mathf.Sign(vel.y);
 				vel.y -= DragBreak;
 				
 				if (!frozen) {
@@ -1476,17 +1475,12 @@ public abstract class Player : Rollider {
 	[NonSerialized]
 	public int endFrame;
 	
-	public void X() {
+	public void KeepPace() {
 		
 		// The player is kept at camera.levelPoint.x moving at hvel; when behind it, they get 3
 		// extra units per second to catch up. Falling more than ScreenEdge + DeathOffset units
 		// behind kills them.
-		float referenceX = camera.levelPoint.x - ScreenEdge;
-		float lefter = camera.levelPoint.x - ScreenEdge/2;
-		float bounder = ScreenEdge*3/4;
 		float dying = camera.levelPoint.x - (ScreenEdge+DeathOffset);
-		
-		float spd = vel.x - hvel;
 		
 		Vector3 now = transform.position;
 		
@@ -1598,7 +1592,7 @@ public abstract class Player : Rollider {
             }
         }
 		
-		ColorPalette.Add(Color.white * (whiteflash / 20f));
+		ColorPalette.Add(Color.white * (whiteflash / (float)fullwhite));
 		whiteflash = Mathf.Max(0, whiteflash - 1);
 		
 		lightning *= 1 - NormalDeltaTime * 5;
@@ -1614,11 +1608,11 @@ public abstract class Player : Rollider {
 #region Death
 		
 		if (dead && DeathHold > 0) {
-			float h = 1 - Mathf.Clamp01(((float)DeathHold) / 20);
+			float h = 1 - Mathf.Clamp01((float)DeathHold / DeathTime);
             Color c = new Color(1, 0, 0.392156863f);
 			ColorPalette.ColorWipe(c, h, offset);
 		} else if (Splash.Instance != null) {
-			ColorPalette.Water(dead ? rainbowoffset : 0, 1 - fadein, Color.Lerp(waterColor, Color.white, whiteflash / 20f));
+			ColorPalette.Water(dead ? rainbowoffset : 0, 1 - fadein, Color.Lerp(waterColor, Color.white, whiteflash / (float)fullwhite));
 		} else if (dead) {
 			ColorPalette.RotateSaturated((DeathHold > 0 ? 0 : 1) * transit, (DeathHold > 0 ? 0 : rainbowoffset) * transit, offset);
 		} else {

@@ -46,10 +46,8 @@ public static class Runput
     static InputDevice control;
     static InControlManager m;
     public static InputDevice Control {get{
-        var manager = SingletonMonoBehavior<InControlManager>.Instance;
-        m = manager;
-        var dev = InputManager.ActiveDevice;
-        return dev;
+        m = SingletonMonoBehavior<InControlManager>.Instance;
+        return InputManager.ActiveDevice;
     }}
 		
 	public static bool isPlayStation
@@ -78,7 +76,7 @@ public static class Runput
             UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer;
         // On Windows, a shift-bound action goes through winkey; otherwise, or with no shift
         // binding, the InControl action is read.
-        bool blah = winshift && JumpShift == WinShift.LeftShift && winkey(160) ||
+        bool pressed = winshift && JumpShift == WinShift.LeftShift && winkey(160) ||
             JumpShift == WinShift.RightShift && winkey(161) ||
             (!winshift || JumpShift == WinShift.None) && Bindings.Jump.IsPressed || 
             winshift && AltJumpShift == WinShift.LeftShift && winkey(160) ||
@@ -87,15 +85,15 @@ public static class Runput
         // Any touch that has not ended on the left half of the screen counts as jump.
         foreach(var touch in Input.touches)
             if(touch.phase != TouchPhase.Ended)
-                blah |= touch.position.x < Screen.width/2;
+                pressed |= touch.position.x < Screen.width/2;
         
-        return blah;
+        return pressed;
     }}
     
     public static bool GUN {get{
         var winshift = UnityEngine.Application.platform == RuntimePlatform.WindowsEditor ||
             UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer;
-        bool blah = winshift && GunShift == WinShift.LeftShift && winkey(160) ||
+        bool pressed = winshift && GunShift == WinShift.LeftShift && winkey(160) ||
         GunShift == WinShift.RightShift && winkey(161) ||
         (!winshift || GunShift == WinShift.None) && Bindings.Gun.IsPressed || 
         winshift && AltGunShift == WinShift.LeftShift && winkey(160) ||
@@ -103,9 +101,9 @@ public static class Runput
         (!winshift || AltGunShift == WinShift.None) && Bindings.AltGun.IsPressed;
         foreach(var touch in Input.touches)
             if(touch.phase != TouchPhase.Ended)
-                blah |= touch.position.x >= Screen.width/2;
+                pressed |= touch.position.x >= Screen.width/2;
         
-        return blah;
+        return pressed;
     }}
     
     static int rightframe;
