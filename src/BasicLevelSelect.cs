@@ -90,11 +90,11 @@ public class BasicLevelSelect : MonoBehaviour {
 	public void UpdateItems(bool visible) {
 		bool nightmare = MenuCam.Mode == GameMode.Nightmare;
 		for (int j = 0; j < items.Count; j++) {
-			float cynamt = 0;
+			float coinamt = 0;
 			if (IsIndex(j)) {
 				// Coin fraction rounded down to quarters, for example 5 of 8 coins gives
 				// floor(2.5)/4 = 0.5.
-				cynamt = Mathf.Floor((float)GameState.Instance.CoinCount(levels[ToIndex(j)],nightmare)/(float)levels[ToIndex(j)].Coins*4)/4;
+				coinamt = Mathf.Floor((float)GameState.Instance.CoinCount(levels[ToIndex(j)],nightmare)/levels[ToIndex(j)].Coins*4)/4;
 			}
 			// The j+1 < FromIndex(openLevels) test compares list position, including act headers,
 			// with the unlocked count.
@@ -109,7 +109,7 @@ public class BasicLevelSelect : MonoBehaviour {
 					img.color = c;
 					item.current.enabled = actual == currentLevel;
 					if (visible)
-						item.progress.GetComponent<Animator>().SetFloat("Frame",Mathf.Clamp(((beaten[actual]?1f+cynamt*10f:0f) + (actual == index ? 12 : 0)+0.5f),0f,24.5f)/((24*1)+1));
+						item.progress.GetComponent<Animator>().SetFloat("Frame",Mathf.Clamp(((beaten[actual]?1f+coinamt*10f:0f) + (actual == index ? 12 : 0)+0.5f),0f,24.5f)/((24*1)+1));
 					item.progress.enabled = visible;
 				}
 				else {
@@ -204,19 +204,19 @@ public class BasicLevelSelect : MonoBehaviour {
 				// A blank spacer and then an act title open each act, matching the slot layout
 				// that IsIndex expects.
 				if ((i)%Talky.actCount == 0) {
-					GameObject actITem = Instantiate(titleType);
-					actITem.GetComponentInChildren<Text>().text = " ";
-					actITem.transform.SetParent(titleType.transform.parent);
-					(actITem.transform as RectTransform).localScale = Vector3.one;
-					actITem.SetActive(true);
-					items.Add(actITem);
+					GameObject actItem = Instantiate(titleType);
+					actItem.GetComponentInChildren<Text>().text = " ";
+					actItem.transform.SetParent(titleType.transform.parent);
+					(actItem.transform as RectTransform).localScale = Vector3.one;
+					actItem.SetActive(true);
+					items.Add(actItem);
 
-					actITem = Instantiate(titleType);
-					actITem.GetComponentInChildren<Text>().text = "- " + acts[(i)/Talky.actCount] + " -";
-					actITem.transform.SetParent(titleType.transform.parent);
-					(actITem.transform as RectTransform).localScale = Vector3.one;
-					actITem.SetActive(true);
-					items.Add(actITem);
+					actItem = Instantiate(titleType);
+					actItem.GetComponentInChildren<Text>().text = "- " + acts[(i)/Talky.actCount] + " -";
+					actItem.transform.SetParent(titleType.transform.parent);
+					(actItem.transform as RectTransform).localScale = Vector3.one;
+					actItem.SetActive(true);
+					items.Add(actItem);
 				}
 				GameObject item = Instantiate(prototype);
 				string name = (i+1) + ". " + level.LevelDescription.ToUpper();

@@ -88,7 +88,7 @@ public class DesktopLevelSelect : BasicLevelSelect
 		{
 				// Scrolls so the selected row is visible: row 0 maps to 1 (top) and row scount-1
 				// maps to 0 (bottom).
-				settings.verticalNormalizedPosition = 1f - (float)sindex / (float)(scount - 1);
+				settings.verticalNormalizedPosition = 1f - (float)sindex / (scount - 1);
 		}
 	
 		protected override void UpdateMenu ()
@@ -307,10 +307,9 @@ public class DesktopLevelSelect : BasicLevelSelect
 				
 				for (int i = 0; i < scount; i++) {
 					var item = sitems[i];
-					var res = item.Label;
 					var c = (i == sindex ? Highlighted : Basic);
 					item.Setting.color = c;
-					res.color = c;
+					item.Label.color = c;
 				}
 				
 				UpdateItems (bindex == 1);

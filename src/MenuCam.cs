@@ -110,7 +110,7 @@ public class MenuCam : MonoBehaviour {
 		// Only real worlds have boards. The logo indices and the final credits slot are excluded.
 		if(index >= LogoCount && index < Worlds.Count - 1){
 			string w = Worlds[index].talky.WorldName;
-			List<Score> closes = GameState.Instance.GetScores(w, false).Take(max).ToList();
+			List<Score> friendScores = GameState.Instance.GetScores(w, false).Take(max).ToList();
 			List<Score> scores = GameState.Instance.GetScores(w, true).Take(max).ToList();
 			
 			if(scores.Any()){
@@ -122,12 +122,12 @@ public class MenuCam : MonoBehaviour {
 			}
 			
 			// A friends list holding only the player is not worth showing.
-			if(closes.Count <= 1){
+			if(friendScores.Count <= 1){
 				Scoreboard.FriendsTitle.transform.parent.gameObject.SetActive(false);
 			} else {
-				Scoreboard.FriendsTitle.text = string.Format(ScriptLocalization.MainMenu.MarathonTopFriends, Mathf.Min(closes.Count(), 5));
-				Scoreboard.FriendNames.text = closes.Select((s,i) => s.IsPlayer ? BasicLevelSelect.Highlight((i + 1) + ". " + s.Name) : (i + 1) + ". " +  s.Name).Aggregate((s1, s2) => s1 + "\n" + s2);
-				Scoreboard.FriendScores.text = closes.Select(s => string.Format((s.IsPlayer ? BasicLevelSelect.Highlight("{0:N0}") : "{0:N0}"), s.Value)).Aggregate((s1, s2) => s1 + "\n" + s2);
+				Scoreboard.FriendsTitle.text = string.Format(ScriptLocalization.MainMenu.MarathonTopFriends, Mathf.Min(friendScores.Count(), 5));
+				Scoreboard.FriendNames.text = friendScores.Select((s,i) => s.IsPlayer ? BasicLevelSelect.Highlight((i + 1) + ". " + s.Name) : (i + 1) + ". " +  s.Name).Aggregate((s1, s2) => s1 + "\n" + s2);
+				Scoreboard.FriendScores.text = friendScores.Select(s => string.Format((s.IsPlayer ? BasicLevelSelect.Highlight("{0:N0}") : "{0:N0}"), s.Value)).Aggregate((s1, s2) => s1 + "\n" + s2);
 				Scoreboard.FriendsTitle.transform.parent.gameObject.SetActive(true);
 			}
 		}
@@ -241,7 +241,7 @@ public class MenuCam : MonoBehaviour {
 		
 		PlayGamesPlatform.Activate();
 		
-		string decStr = (PlayerPrefs.GetString(MenuCam.dec));
+		string decStr = PlayerPrefs.GetString(MenuCam.dec);
 		// PlayerPrefs stores the flag as bool.ToString, so it is compared the same way. A missing
 		// key reads as not declined.
 		bool declined = (decStr == true.ToString());
@@ -407,15 +407,12 @@ public class MenuCam : MonoBehaviour {
 		online = Social.localUser.authenticated && scoresloaded;
 		
 		bool leaderboards = index >= LogoCount && index < Worlds.Count - 1 && MenuCam.Mode == GameMode.Trial && online && GameState.Instance.HasRank(Worlds[index].talky.WorldName) && load == null;
-		bool gpg = false;
 		
 		GooglePlayWindowVisible = GPGWindow.gameObject.activeInHierarchy;
-
-		gpg = true;
 		
 		GPG.interactable = !GooglePlayWindowVisible;
 		Leaderboard.enabled = leaderboards;
-		GPG.gameObject.SetActive(gpg && index >= LogoCount);
+		GPG.gameObject.SetActive(index >= LogoCount);
 		
 		leaderboards = leaderboards && (Runput.LEADER || LeaderboardThing.Touched);
 		leader = Mathf.SmoothDamp(leader, leaderboards?1:0, ref leadervel, 0.1f);
@@ -513,17 +510,16 @@ public class MenuCam : MonoBehaviour {
 		
 		ColorPalette.Multiply(Color.white * Mathf.Clamp01(fadein), 0);
 		
-		int afn;
+		// This local shadows the sprite array field, which is why the sprite lookup further down
+		// goes through this.options.
+		int options;
 		if(!Preview || index == LogoCount){
 			// Mode count for this world. 0 means only the default mode, 1 adds Trial, 2 adds
 			// Nightmare. Preview limits every world except the first to 0.
-			afn = TrialUnlocked[index] ? (NightmareModeEnabled && NitemareUnlocked[index] ? 2 : 1) : 0;
+			options = TrialUnlocked[index] ? (NightmareModeEnabled && NitemareUnlocked[index] ? 2 : 1) : 0;
 		} else {
-			afn = 0;
+			options = 0;
 		}
-		// This local shadows the sprite array field, which is why the sprite lookup further down
-		// goes through this.options.
-		int options = afn;
 		int unlock = (int)MenuCam.Mode;
 		
 		if(load == null){
@@ -534,7 +530,7 @@ public class MenuCam : MonoBehaviour {
 			bool clickedWithinBounds = false;
 			
 			if(index >= LogoCount && index < Worlds.Count - 1){
-				float ratio = (float)Screen.height / (float)Camera.main.pixelHeight;
+				float ratio = (float)Screen.height / Camera.main.pixelHeight;
 				targetPosition = Camera.main.WorldToScreenPoint(Worlds[index].Widget.bounds.center);
 				screenWidth = ((Vector2)Camera.main.WorldToScreenPoint(Worlds[index].Widget.bounds.center + new Vector3(Worlds[index].Widget.bounds.extents.x, 0))-targetPosition).magnitude;
 				targetPosition *= ratio;
@@ -559,7 +555,7 @@ public class MenuCam : MonoBehaviour {
 				if(NitemareUnlocked[index] && NightmareModeEnabled){
 					Mode = GameMode.Nightmare;
 				}
-				pos = Worlds[index].GetComponent<Transform>().transform.position;
+				pos = Worlds[index].transform.position;
 			}
 			if(Runput.BACK){
 				// Back on the quit screen exits. Back from any world returns to the quit screen.
@@ -613,16 +609,16 @@ public class MenuCam : MonoBehaviour {
 				if(index >= LogoCount && index < Worlds.Count - 1){
 					if(collectedCoins >= Worlds[index].talky.CoinThreshold || UnlockEverything){
 					    if(index != Worlds.Count - 2 || !Preview){
-					        bool af;
+					        bool canStart;
                             // Trial mode needs a signed-in user because its scores go to online
                             // leaderboards. The other modes start without one.
                             if (Mode != GameMode.Trial) {
-                                af = true;
+                                canStart = true;
                             } else {
-                                af = Social.localUser.authenticated;
+                                canStart = Social.localUser.authenticated;
                             }
 
-                            if (af){
+                            if (canStart){
                                 flash = 0.2f;
                                 loadstart.Play();
                                 
@@ -778,10 +774,9 @@ public class MenuCam : MonoBehaviour {
 			} else if(index >= LogoCount + 1 && Worlds[index].talky.WorldName == MenuCam.NewUnlock){
 				bottom.text = ScriptLocalization.MainMenu.WorldUnlocked;
 			} else if(Mode == GameMode.Trial){
-				bool af = false;
-				af = Social.localUser.authenticated;
+				bool signedIn = Social.localUser.authenticated;
 				
-				if(af && online){
+				if(signedIn && online){
 					string g = BasicLevelSelect.Highlight(BasicLevelSelect.Lookup("tab", true) + (Player.gamepad ? " / " + BasicLevelSelect.Lookup(Runput.isPlayStation ? "triangle" : "y", false) : string.Empty));
 					int rank = GameState.Instance.GetRank(Worlds[index].talky.WorldName);
 				    int friendRank = GameState.Instance.FriendRank(Worlds[index].talky.WorldName);
@@ -791,14 +786,14 @@ public class MenuCam : MonoBehaviour {
 					// The localized Marathon text is expected to have two lines, the first split
 					// by '|' into three parts. Rank and friend-rank parts are dropped when those
 					// ranks are 0.
-					string[] str = s.Split('\n');
-					string[] str2 = str[0].Split('|');
-					str[0] = str2[0] + (rank == 0 ? string.Empty : ("|" + str2[1] + (friendRank == 0? string.Empty : ("|" + str2[2]))));
+					string[] lines = s.Split('\n');
+					string[] parts = lines[0].Split('|');
+					lines[0] = parts[0] + (rank == 0 ? string.Empty : ("|" + parts[1] + (friendRank == 0? string.Empty : ("|" + parts[2]))));
 					
 					if(Mobile){
-						s = str[0];
+						s = lines[0];
 					} else {
-						s = str[0] + "\n" + str[1];
+						s = lines[0] + "\n" + lines[1];
 					}
 					
 					bottom.text = s;

@@ -487,13 +487,12 @@ public class Talky : MonoBehaviour
     {
         // Scales the font with the aspect ratio against 4:3. At 16:9 a base of 30 becomes
         // floor(30/1.333*1.778) = 40.
-        this.text.fontSize = Mathf.FloorToInt(fontsize / 1.3333334f * ((float)Screen.width / (float)Screen.height));
-        var death = MenuCam.Mode == GameMode.Nightmare;
+        this.text.fontSize = Mathf.FloorToInt(fontsize / 1.3333334f * ((float)Screen.width / Screen.height));
+        var nightmare = MenuCam.Mode == GameMode.Nightmare;
         State = TalkyState.Playing;
-        var clip = death ? convo.NitemareAnimation : convo.Animation;
-        float start = death ? convo.NitemareVoiceStart : convo.VoiceStart;
-        var text = death ? convo.NitemareText : convo.Text;
-        var c = death ? DeathCharacter : convo.Character;
+        var clip = nightmare ? convo.NitemareAnimation : convo.Animation;
+        float start = nightmare ? convo.NitemareVoiceStart : convo.VoiceStart;
+        var c = nightmare ? DeathCharacter : convo.Character;
         Character = c.GetComponent<Image>();
         // The first Play after load does not play the character's sound cue.
         if (!startup)
@@ -512,7 +511,7 @@ public class Talky : MonoBehaviour
         this.LevelName.text = (Levels.Where(c2 => c2.WorldName == CurrentWorld).TakeWhile(c2 => c2 != convo).Count() + 1) + ". " + convo.LevelDescription;
         Base = c.Background;
 
-        talk = death ? convo.NitemareText : convo.Text;
+        talk = nightmare ? convo.NitemareText : convo.Text;
         Length = 5;
         currentTime = 0;
         voice.clip = c.voice;
@@ -563,8 +562,7 @@ public class Talky : MonoBehaviour
         var count = LevelNames.Select(c => GameState.Instance.CoinCount(c)).Sum();
         // A world unlocks once the total coins from the first 40 levels of all worlds reach its
         // CoinThreshold.
-        var unlocked = Thresholds.Where(kp => kp.Value <= count).Select(t => t.Key).ToArray();
-        return unlocked;
+        return Thresholds.Where(kp => kp.Value <= count).Select(t => t.Key).ToArray();
     }
     bool startup = true;
     public string Message { get; set; }
@@ -620,10 +618,10 @@ public class Talky : MonoBehaviour
 
             if (State == TalkyState.StartWorld || State == TalkyState.ActScreen)
             {
-                // Picks the act text by (index+1)/10. The first level of the world gives 0, and
-                // the level just before each tenth gives the next act. Texts needs an entry for
+                // Picks the act text by (index+1)/actCount. The first level of the world gives 0,
+                // and the level just before each tenth gives the next act. Texts needs an entry for
                 // each act reached.
-                var index = (IndexOf(Current) + 1) / 10;
+                var index = (IndexOf(Current) + 1) / actCount;
                 actStuff[2].GetComponent<Text>().text = Texts[index].L1;
                 actStuff[3].GetComponent<Text>().text = Texts[index].L2;
                 actStuff[4].GetComponent<Text>().text = Texts[index].L3;
@@ -712,18 +710,18 @@ public class Talky : MonoBehaviour
             SmoothCam.flyaway = true;
             screenwhite = screenfade < 1 ? 1 : 0;
             blackened = screenfade < 1;
-            var flag = Runput.ANY;
+            var pressed = Runput.ANY;
             
             if (!exiting)
             {
-                if (flag || MenuCam.Mode == GameMode.Trial)
+                if (pressed || MenuCam.Mode == GameMode.Trial)
                 {
                     if (loadT >= endTime)
                     {
                         exiting = true;
                         actScreen.ActCardExit.Play();
                     }
-                    else if (loadT > 1f && flag)
+                    else if (loadT > 1f && pressed)
                     {
                         // Snaps loadT forward to the next card element's start. Element i fades in
                         // at offset max(i-0.8,0)/2+1, and the ceil snaps to the next such
