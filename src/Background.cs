@@ -40,7 +40,7 @@ public class Background : MonoBehaviour
         int fr = Frame / ShowFrames;
         blck.SetFloat("_Aspect", transform.localScale.x/transform.localScale.y/asp);
         blck.SetFloat("_XCount", XCount);
-        blck.SetFloat("_InvXCount", 1f/(float)XCount);
+        blck.SetFloat("_InvXCount", 1f/XCount);
         blck.SetFloat("_YCount", YCount);
         blck.SetFloat("_X",fr%XCount);
         // Rows are counted from the bottom, so frame 0 uses Y = 7.

@@ -54,8 +54,7 @@ public class CameraMan : MonoBehaviour
 
     static public CameraMan Get()
     {
-        CameraMan sh = (CameraMan)FindObjectOfType(typeof(CameraMan));
-        return sh;
+        return (CameraMan)FindObjectOfType(typeof(CameraMan));
     }
 
     public void Recoil(Vector3 direction, float mag)

@@ -9,9 +9,9 @@ public class ColorPalette : MonoBehaviour {
 	public const int COLS = 64;
 	public const int ROWS = 4;
 	/// <summary>
-	/// TOTAL must equal COLS*ROWS (64*4 = 256); Save and Reset copy exactly this many entries.
+	/// Save and Reset copy exactly this many entries.
 	/// </summary>
-	public const int TOTAL = 256;
+	public const int TOTAL = COLS * ROWS;
 	public Color[] colors;
 
 	/// <summary>
@@ -134,7 +134,7 @@ public class ColorPalette : MonoBehaviour {
 				Color colori = Pixels[i];
 				// Copies across all four rows, not a given count, because Water always rewrites
 				// every row.
-				for (int j = 0; j < 4; j++) {
+				for (int j = 0; j < ROWS; j++) {
 					Pixels[i+COLS*j] = colori;
 				}
 			}
@@ -152,7 +152,7 @@ public class ColorPalette : MonoBehaviour {
 			color.H = wstart;
 			// Entries counted back from the end of the row, plus entries 5 and 6, keep the plain
 			// cycled colour in the water row.
-			float dist = 63-i;
+			float dist = COLS-1-i;
 			if (!((dist >= 3 && dist <= 5) || i == 5 || i == 6 || (dist >= 15 && dist <= 17) || (dist >=27 && dist <= 32))) {
 				float mod = -0.25f;
 				Color wavecolor = res;

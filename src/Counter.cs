@@ -27,7 +27,7 @@ public class Counter : MonoBehaviour
 				for (int i = 0; i < Digits.Length; i ++) {
 						// Picks the i-th decimal digit, e.g. value 347 gives 7, 4, 3 for i = 0, 1,
 						// 2; higher places come out 0.
-						digits [i] = (value / Mathf.FloorToInt (Mathf.Pow (10f, (float)i))) % 10;
+						digits [i] = (value / Mathf.FloorToInt (Mathf.Pow (10f, i))) % 10;
 				}
 				
 				bool show = false;

@@ -57,7 +57,7 @@ public class RenderScreen : MonoBehaviour
             }
             Debug.Log("Resolutions: " + resolutions);
             Debug.Log("Current Resolution: " + Screen.currentResolution);
-            bool b = boxed && !OverrideLetterbox;
+            bool letterbox = boxed && !OverrideLetterbox;
             overridden = OverrideLetterbox;
             Vector2 offset1 = Vector2.zero;
             Vector2 offset2 = Vector2.zero;
@@ -92,11 +92,11 @@ public class RenderScreen : MonoBehaviour
             }
             // When boxed, the texture stays 320 high and the image shrinks by this fraction at top
             // and bottom. A height of 360 gives about 0.056.
-            float diff = b ? (1 - 320f / height)/ 2 : 0;
+            float diff = letterbox ? (1 - 320f / height)/ 2 : 0;
             oldsw = Screen.width;
             oldsh = Screen.height;
             // Point filtering with no mips or AA keeps pixels sharp when scaled up.
-            RenderTexture tex = new RenderTexture(width, b ? 320 : height, 0, RenderTextureFormat.Default, RenderTextureReadWrite.Linear);
+            RenderTexture tex = new RenderTexture(width, letterbox ? 320 : height, 0, RenderTextureFormat.Default, RenderTextureReadWrite.Linear);
             tex.useMipMap = false;
             tex.anisoLevel = 1;
             tex.generateMips = false;

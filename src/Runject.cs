@@ -24,7 +24,7 @@ public class Runject : Rollider
 
     public GameObject Copy()
     {
-        GameObject t = Instantiate(gameObject) as GameObject;
+        GameObject t = Instantiate(gameObject);
         t.GetComponent<Runject>().copy = true;
         // The clone is activated even when the template stays inactive.
         t.SetActive(true);

@@ -36,7 +36,7 @@ public static class Settings
                 // Maps step 0 to 4 along an exponential curve: step 4 gives 0 and step 0 gives
                 // -81, step 2 gives about -8. The result is 1 minus e raised to the interpolated
                 // log.
-                return -Mathf.Exp(Mathf.Lerp(Mathf.Log(82), Mathf.Log(1), Mathf.Clamp01((float)SoundVol / 4f))) + 1f;
+                return -Mathf.Exp(Mathf.Lerp(Mathf.Log(82), Mathf.Log(1), Mathf.Clamp01(SoundVol / 4f))) + 1f;
             }
         }
 	
@@ -58,7 +58,7 @@ public static class Settings
         {
             get
             {
-                return -Mathf.Exp(Mathf.Lerp(Mathf.Log(82), Mathf.Log(1), Mathf.Clamp01((float)MusicVol / 4f))) + 1f;
+                return -Mathf.Exp(Mathf.Lerp(Mathf.Log(82), Mathf.Log(1), Mathf.Clamp01(MusicVol / 4f))) + 1f;
             }
         }
 

@@ -45,11 +45,11 @@ public class SmoothCam : MonoBehaviour
     }
     
     /// <summary>
-    /// 19 matches MinVisibleTiles; OnScreen sits two thirds of that, about 12.67 tiles, right of
-    /// focus.
+    /// BeyondScreen sits MinVisibleTiles right of focus; OnScreen sits two thirds of that, about
+    /// 12.67 tiles, right of focus.
     /// </summary>
-    public float BeyondScreen {get{return Focus.x + 19;}}
-    public float OnScreen {get{return Focus.x + 19 * 2 / 3f;}}
+    public float BeyondScreen {get{return Focus.x + MinVisibleTiles;}}
+    public float OnScreen {get{return Focus.x + MinVisibleTiles * 2 / 3f;}}
     
     public const int MinVisibleTiles = 19;
     
@@ -62,7 +62,7 @@ public class SmoothCam : MonoBehaviour
         Shader.SetGlobalFloat("_ppp", PPP);
 		// At 16 px per tile, 720 px gives 45 tiles. Placing the camera at -45/2/proj makes exactly
 		// that height visible at z=0.
-		var vertical = (float)(Camera.main.pixelHeight / 16f);
+		var vertical = Camera.main.pixelHeight / 16f;
         VisibleVerticalTiles = vertical;
         cpos.z = -vertical/2f/proj;
     }
@@ -70,11 +70,10 @@ public class SmoothCam : MonoBehaviour
     /// Integer pixel scale so 19 tiles fit: 1080/16 = 67, 67/19 = 3.53, so 3. A height of 1536 is
     /// pinned to 4 instead of 5.
     /// </summary>
-    public static int PPP {get {return Screen.height == 1536 ? Mathf.FloorToInt(2) * 2 : Mathf.Max(1, Mathf.FloorToInt(Screen.height/16/19f)); }}
+    public static int PPP {get {return Screen.height == 1536 ? 4 : Mathf.Max(1, Mathf.FloorToInt(Screen.height/16/19f)); }}
     public static bool PixelPerfectReasonable {get {
-		bool ret = Application.platform == RuntimePlatform.IPhonePlayer && Mathf.Abs((float)Screen.width/Screen.height-1280f/960)<0.01f
-        || Screen.height / Mathf.Max(1, Mathf.FloorToInt((float)(Screen.height/16/19f))) - 304 < 64;
-        return ret;
+		return Application.platform == RuntimePlatform.IPhonePlayer && Mathf.Abs((float)Screen.width/Screen.height-1280f/960)<0.01f
+        || Screen.height / Mathf.Max(1, Mathf.FloorToInt(Screen.height/16/19f)) - 304 < 64;
     }}
     
     [System.NonSerialized]

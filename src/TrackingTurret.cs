@@ -88,8 +88,6 @@ public class TrackingTurret : Killject {
 
 		lastErr = diff;
 
-		float sign = Mathf.Sign(anglevel);
-
 		angle += anglevel;
 
 		Buzz.pitch = Mathf.Clamp01(Mathf.Abs(anglevel)*10f)+1f;

@@ -44,8 +44,6 @@ public class Turret : Killject {
 
 		if (player.frame>0 && player.frame%fire==0) {
 			anim.SetTrigger("Fire");
-			Vector3 lerp = transform.position;
-			lerp.z = bullet_sys.transform.position.z;
 			bullet_sys.transform.position = collider2D.bounds.center+new Vector3(hq*collider2D.bounds.extents.x,vq*collider2D.bounds.extents.y,0f);
 			bullet_sys.transform.rotation = Quaternion.Euler(0f,0f,rotation);
 

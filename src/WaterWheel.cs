@@ -107,7 +107,7 @@ public class WaterWheel : Killject {
 
 		foreach (SpriteRenderer r in wheels) {
 			r.material.SetFloat("_Damage",damage);
-			r.transform.localScale = Vector3.Lerp(Vector3.one,new Vector3(damageScale.x,damageScale.y,damageScale.z),Mathf.Clamp01(damage));
+			r.transform.localScale = Vector3.Lerp(Vector3.one,damageScale,Mathf.Clamp01(damage));
 			r.sprite = Sprites[index/2%Sprites.Length];
 		}
 	}

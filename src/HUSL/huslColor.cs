@@ -17,13 +17,10 @@ namespace HUSL
         {
             Vector3 xyz = MInv.MultiplyVector(new Vector3(ToLinear(color.r), ToLinear(color.g), ToLinear(color.b)));
 
-            float v = new float();
-            float u = new float();
-
             // Black gives 0/0 here, so u and v become NaN. The L == 0 check below returns before
             // they are used.
-            u = 4 * xyz.x / (xyz.x + 15 * xyz.y + 3 * xyz.z);
-            v = 9 * xyz.y / (xyz.x + 15 * xyz.y + 3 * xyz.z);
+            float u = 4 * xyz.x / (xyz.x + 15 * xyz.y + 3 * xyz.z);
+            float v = 9 * xyz.y / (xyz.x + 15 * xyz.y + 3 * xyz.z);
 
             L = YToL(xyz.y);
 
