@@ -1,11 +1,11 @@
 using System;
 
+/// <summary>
+/// Game mode selection.
+/// </summary>
 [System.Serializable]
 public enum GameMode
 {
-    /// <summary>
-    /// Game mode selection.
-    /// </summary>
     Normal,
     Trial,
     Nightmare

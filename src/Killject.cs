@@ -2,12 +2,12 @@ using UnityEngine;
 using System;
 
 // Monster, Default logic
+/// <summary>
+/// Base enemy. Hits raise damage, which swells the renderer and drives the shader until it
+/// drains.
+/// </summary>
 abstract public class Killject : Runject
 {
-    /// <summary>
-    /// Base enemy. Hits raise damage, which swells the renderer and drives the shader until it
-    /// drains.
-    /// </summary>
     protected Player player;
 
     protected float damage;

@@ -1,8 +1,8 @@
 using UnityEngine;
+/// <summary>
+/// Shift direction values.
+/// </summary>
 public enum WinShift
 {
-	/// <summary>
-	/// Shift direction values.
-	/// </summary>
 	LeftShift, RightShift, None
 }
