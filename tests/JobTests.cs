@@ -70,9 +70,7 @@ public class JobTests
         Run.Press(KeyCode.UpArrow);
         Run.Frames(5);
         Assert.Equal(GameMode.Trial, MenuCam.Mode);
-        // The stand-in keeps the best score of the whole test run, which a Trial test may have raised.
-        long best = Social.ReportedScores.Where(s => s.leaderboardID == Player.GoogleBoards["Funtown"]).Max(s => s.value);
-        Assert.StartsWith("High score: " + best + " | World rank: #1", menu.bottom.text);
+        Assert.StartsWith("High score: 5600 | World rank: #1", menu.bottom.text);
         var board = menu.Scoreboard.GetComponent<CanvasGroup>();
         var touch = menu.Leaderboard.GetComponent<LeaderboardThing>();
         touch.OnPointerDown(new PointerEventData());

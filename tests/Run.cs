@@ -18,6 +18,10 @@ public static class Run
         Save = save ?? Path.Combine(Path.GetTempPath(), "runner-tests", Guid.NewGuid().ToString("N"));
         // A new run reads the saved game from the folder again, as a new process would.
         typeof(GameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        // The online service stand-in keeps its boards for the whole process; a run in a new save folder starts
+        // with empty boards, so no other test's score shows up in it.
+        if (save == null)
+            ((System.Collections.IList)typeof(Social).GetField("scores", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         Example.Setup(Save, editor);
         Player.Paused = Player.pauseRequest = false;
         BasicLevelSelect.Continuing = true;
